@@ -1,0 +1,8 @@
+namespace WeiXinScreen.Models
+{
+    public class PictureModel
+    {
+        public string PictureId { get; set; }
+        public string PictureUrl { get; set; }
+    }
+}
