@@ -1667,9 +1667,10 @@ namespace WeiXinScreen
                 parameters.Add(new SQLiteParameter(RewardPhoneNumber, DbType.String));
                 parameters.Add(new SQLiteParameter(RewardTime, DbType.String));
 
+                string rewardTime = currTime;
                 if (!string.IsNullOrEmpty(item.RewardTime))
                 {
-                    currTime = item.RewardTime;
+                    rewardTime = item.RewardTime;
                 }
 
                 parameters[0].Value = item.RewardGuid;
@@ -1680,7 +1681,7 @@ namespace WeiXinScreen
                 parameters[5].Value = item.FullName;
                 parameters[6].Value = item.HeadImgUrl;
                 parameters[7].Value = item.PhoneNumber;
-                parameters[8].Value = currTime;
+                parameters[8].Value = rewardTime;
 
                 parametersList.Add(parameters.ToArray());
             }
