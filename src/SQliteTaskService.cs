@@ -1926,15 +1926,15 @@ namespace WeiXinScreen
         public List<string> QueryAllGroupPrizeUserIds(string screenId)
         {
             List<string> preRewardUserIds = new List<string>();
-            // Preconditions: the screen must exist in Screen, and its RelatedGroup must hold a
-            // numeric id of an existing group. A missing screen gives null here, and an empty
-            // RelatedGroup makes Convert.ToInt32 throw.
+            // A screen that is not stored, has no numeric group id, or whose group is gone has no
+            // group, and only its own draw list is used.
             ScreenModel sm = this.QueryScreenByScreenId(screenId);
-            ScreenGroup group = this.QueryGroupByGroupId(Convert.ToInt32(sm.RelatedGroup));
+            int groupId;
+            ScreenGroup group = (sm != null && int.TryParse(sm.RelatedGroup, out groupId)) ? this.QueryGroupByGroupId(groupId) : null;
             // The group's screen list is matched by exact string. A stored "3,7" splits into "3"
             // and "7", so screenId "3" matches it. On a match, the draw lists of every screen in
             // the group are pooled. Otherwise only this screen's list is used.
-            if (group.RewardRelationTaskIds.Contains(screenId) == true)
+            if (group != null && group.RewardRelationTaskIds.Contains(screenId) == true)
             {
                 preRewardUserIds = this.QueryGroupPrizeUserIds(group.RewardRelationTaskIds);
             }

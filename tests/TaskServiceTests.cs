@@ -319,6 +319,17 @@ namespace WeiXinScreen.Tests
             Assert.Equal(new[] { "Name p1" }, byPrize["1"].Select(u => u.ShowName));
             Assert.Equal(new[] { "Name p3" }, byPrize["2"].Select(u => u.ShowName));
             Assert.Equal(new List<string> { "p2" }, service.QueryAllGroupPrizeUserIds("42"));
+
+            // A screen that is not stored, has no group, or whose group is gone uses its own draw list alone.
+            service.InsertScreens(new[] { new ScreenModel { TaskId = 44, Title = "Loose", TaskSubType = 2, RelatedTask = "7", RelatedGroup = "" },
+                new ScreenModel { TaskId = 45, Title = "Orphan", TaskSubType = 2, RelatedTask = "7", RelatedGroup = "9" } });
+            foreach (string screenId in new[] { "43", "44", "45" })
+            {
+                SQliteTaskService other = Open(screenId);
+                other.InsertUsers(new[] { new LocalScreenUser { UserId = "p1", ShowName = "Name p1" } });
+                other.InsertConspiracyUsers(new Dictionary<string, List<string>> { { "1", new List<string> { "p1" } } });
+                Assert.Equal(new[] { "Name p1" }, other.QueryConspiracyUsersDic(out ids)["1"].Select(u => u.ShowName));
+            }
         }
 
         [Fact]
