@@ -295,7 +295,7 @@ namespace WeiXinScreen
             this._db = new SQLiteDBHelper(this._dbPath);
             // This must run before any per-screen setup because it creates the file those tables
             // live in.
-            this.InitTsakDataBase();
+            this.InitTaskDataBase();
 
             if (!string.IsNullOrEmpty(screenId))
             {          
@@ -312,7 +312,7 @@ namespace WeiXinScreen
         /// <summary>
         /// 数据库初始化
         /// </summary>
-        private void InitTsakDataBase()
+        private void InitTaskDataBase()
         {
             // The schema is created only when the file does not exist yet. An existing database
             // file is opened as it is and never altered, so tables or columns added here will not
@@ -326,13 +326,13 @@ namespace WeiXinScreen
 
                 // BeginTime and EndTime are varchar. Every sort and comparison on them in SQL is
                 // textual.
-                string creatSql = "CREATE TABLE GlobalTask(" +
+                string createSql = "CREATE TABLE GlobalTask(" +
                                     "TaskId integer NOT NULL PRIMARY KEY," +
                                     "TaskName varchar(200)," +
                                     "BeginTime varchar(50)," +
                                     "EndTime varchar(50)," +
                                     "Comments varchar(5000) )";
-                this._db.ExecuteNonQuery(creatSql, null);
+                this._db.ExecuteNonQuery(createSql, null);
 
                 #endregion
 
@@ -340,14 +340,14 @@ namespace WeiXinScreen
 
                 // TaskId here is the parent global task, and RewardRelationTaskIds holds
                 // comma-joined screen ids.
-                creatSql = "CREATE TABLE ScreenGroup(" +
+                createSql = "CREATE TABLE ScreenGroup(" +
                                     "GroupId integer NOT NULL PRIMARY KEY," +
                                     "GroupTitle varchar(200)," +
                                     "TaskId  integer NOT NULL," +
                                     "RewardRelationTaskIds varchar(500)," +
                                     "BeginTime varchar(50)," +
                                     "EndTime varchar(50))";
-                this._db.ExecuteNonQuery(creatSql, null);
+                this._db.ExecuteNonQuery(createSql, null);
 
                 #endregion
 
@@ -355,14 +355,14 @@ namespace WeiXinScreen
 
                 // TaskId is the screen's own key. RelatedTask and RelatedGroup are text columns
                 // that point at its task and group.
-                creatSql = "CREATE TABLE Screen(" +
+                createSql = "CREATE TABLE Screen(" +
                                     "TaskId integer NOT NULL PRIMARY KEY," +
                                     "Title varchar(200)," +
                                     "TaskSubType  integer NOT NULL," +
                                     "BackgroundUrl varchar(500)," +
                                     "RelatedTask varchar(50)," +
                                     "RelatedGroup varchar(50))";
-                this._db.ExecuteNonQuery(creatSql, null);
+                this._db.ExecuteNonQuery(createSql, null);
 
                 #endregion
 
@@ -370,9 +370,9 @@ namespace WeiXinScreen
 
                 // Picture Id is the primary key. Inserting an id that is already cached fails, so
                 // a changed URL has to go through UpdatePicture.
-                creatSql = "CREATE TABLE Picture(Id varchar(200) NOT NULL PRIMARY KEY, " +
+                createSql = "CREATE TABLE Picture(Id varchar(200) NOT NULL PRIMARY KEY, " +
                                     " Url varchar(100) )";
-                this._db.ExecuteNonQuery(creatSql, null);
+                this._db.ExecuteNonQuery(createSql, null);
 
                 #endregion
 
@@ -380,10 +380,10 @@ namespace WeiXinScreen
 
                 // IsLocalGroupPrize is part of the key, so one user can be listed twice for the
                 // same screen: once as locally imported and once as not.
-                creatSql = "CREATE TABLE " + GroupPrizeTable + "(" + GroupPrizeScreenId + " varchar(20) NOT NULL , " +
+                createSql = "CREATE TABLE " + GroupPrizeTable + "(" + GroupPrizeScreenId + " varchar(20) NOT NULL , " +
                     GroupPrizeUserId + " varchar(50) NOT NULL , " + IsLocalGroupPrize + " bool , PRIMARY KEY (" +
                     GroupPrizeScreenId + ", " + GroupPrizeUserId + ", " + IsLocalGroupPrize + " ))";
-                this._db.ExecuteNonQuery(creatSql, null);
+                this._db.ExecuteNonQuery(createSql, null);
                 #endregion
             }
         }
@@ -405,33 +405,33 @@ namespace WeiXinScreen
             {
                 #region 大屏中奖的奖项表
 
-                string creatSql = "CREATE TABLE " + this._prizeTable + "(" +
+                string createSql = "CREATE TABLE " + this._prizeTable + "(" +
                                     "Id integer NOT NULL PRIMARY KEY," +
                                     "Title varchar(200)," +
                                     "ImgUrl varchar(500)," +
                                     "Total integer NOT NULL," +
                                     "PerDrawCount integer NOT NULL," +
                                     "BeRewardCount integer NOT NULL )";
-                this._db.ExecuteNonQuery(creatSql, null);
+                this._db.ExecuteNonQuery(createSql, null);
 
                 #endregion
 
                 #region 大屏参与用户表
 
-                creatSql = "CREATE TABLE " + this._userTable + "(" +
+                createSql = "CREATE TABLE " + this._userTable + "(" +
                                     "UserId varchar(50) NOT NULL PRIMARY KEY," +
                                     "UserName varchar(200)," +
                                     "NickName varchar(200)," +
                                     "ShowName varchar(200)," +
                                     "HeadImgUrl varchar(500)," +
                                     "PhoneNumber varchar(20) )";
-                this._db.ExecuteNonQuery(creatSql, null);
+                this._db.ExecuteNonQuery(createSql, null);
 
                 #endregion
 
                 #region 大屏中奖用户表
 
-                creatSql = "CREATE TABLE " + this._rewardTable + "(" + 
+                createSql = "CREATE TABLE " + this._rewardTable + "(" + 
                                     this.RewardGuid + " varchar(50) NOT NULL PRIMARY KEY," +
                                     this.RewardGoodsId + " varchar(200)," +
                                     this.GoodsTitle + " varchar(200)," +
@@ -441,7 +441,7 @@ namespace WeiXinScreen
                                     "HeadImgUrl varchar(500)," +
                                     "PhoneNumber varchar(20)," +
                                     "RewardTime varchar(100) )";
-                this._db.ExecuteNonQuery(creatSql, null);
+                this._db.ExecuteNonQuery(createSql, null);
 
                 #endregion
 
@@ -449,10 +449,10 @@ namespace WeiXinScreen
 
                 // The key is (ConspiracyUserId, GoodsId). A user can be preset for several prizes
                 // but only once per prize, and inserting a duplicate pair violates the key.
-                creatSql = "CREATE TABLE " + this._conspiracyUsersTable + "(" +
+                createSql = "CREATE TABLE " + this._conspiracyUsersTable + "(" +
                     this.ConspiracyUserId + " varchar(50) NOT NULL," + this.GoodsId + " varchar(50) NOT NULL, " +
                     "PRIMARY KEY (" + this.ConspiracyUserId + ", " + this.GoodsId + "))";
-                this._db.ExecuteNonQuery(creatSql, null);
+                this._db.ExecuteNonQuery(createSql, null);
                 #endregion
             }
         }
