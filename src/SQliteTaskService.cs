@@ -879,10 +879,8 @@ namespace WeiXinScreen
                     while (dr.Read())
                     {
                         ScreenModel current = new ScreenModel();
-                        // The literal "TaskId" is the screen's own id column, the same one the
-                        // ScreenId constant names.
-                        current.TaskId = Convert.ToInt32(dr["TaskId"].ToString());
-                        current.Title = dr["Title"].ToString();
+                        current.TaskId = Convert.ToInt32(dr[ScreenId].ToString());
+                        current.Title = dr[ScreenTitle].ToString();
                         current.TaskSubType = Convert.ToInt32(dr[TaskSubType].ToString());
                         current.BackgroundUrl = dr[BackgroundUrl].ToString();
                         current.RelatedTask = dr[RelatedTask].ToString();
@@ -921,8 +919,8 @@ namespace WeiXinScreen
                         Dictionary<string, string> imgs = this.QueryPictures();
 
                         ScreenModel current = new ScreenModel();
-                        current.TaskId = Convert.ToInt32(dr["TaskId"].ToString());
-                        current.Title = dr["Title"].ToString();
+                        current.TaskId = Convert.ToInt32(dr[ScreenId].ToString());
+                        current.Title = dr[ScreenTitle].ToString();
                         current.TaskSubType = Convert.ToInt32(dr[TaskSubType].ToString());
                         string pictureId = dr[BackgroundUrl].ToString();
                         // An empty or uncached background id is returned as stored.
@@ -1034,7 +1032,7 @@ namespace WeiXinScreen
                 {
                     while (dr.Read())
                     {
-                        string id = dr["Id"].ToString();
+                        string id = dr[PictureId].ToString();
                         string url = dr[PictureUrl].ToString();
                         // Id is the primary key, so a repeat should not occur. The check still
                         // keeps Dictionary.Add from throwing.
@@ -1432,8 +1430,8 @@ namespace WeiXinScreen
                     while (dr.Read())
                     {
                         TaskReward current = new TaskReward();
-                        current.Id = Convert.ToInt32(dr["Id"].ToString());
-                        current.Title = dr["Title"].ToString();
+                        current.Id = Convert.ToInt32(dr[PrizeId].ToString());
+                        current.Title = dr[PrizeTitle].ToString();
                         string pictureId = dr[PrizeImgUrl].ToString();
                         // The ImgUrl column holds a picture id. It is replaced with the cached URL
                         // when the Picture table has that id; otherwise the stored value is
@@ -1467,8 +1465,8 @@ namespace WeiXinScreen
                     while (dr.Read())
                     {
                         TaskReward current = new TaskReward();
-                        current.Id = Convert.ToInt32(dr["Id"].ToString());
-                        current.Title = dr["Title"].ToString();
+                        current.Id = Convert.ToInt32(dr[PrizeId].ToString());
+                        current.Title = dr[PrizeTitle].ToString();
                         // Unlike QueryPrizes, the picture id is returned as stored and is not
                         // looked up in the Picture table.
                         current.ImgUrl = dr[PrizeImgUrl].ToString();
